@@ -838,12 +838,14 @@ namespace Album_FTP_Uploader
         // recieve user and process events, call NewMessage, store the data
         private void OnUploadManagerNewMessageRecieved(FTPManagerMessageArgs status)
         {
-            // With no subscriber, block and cancel events are ignored entirely, including the
-            // status changes below.
+            // With no subscriber, the end-of-upload, block and cancel events are ignored
+            // entirely, including the status changes below.
             if (NewMessage == null)
                 return;
             if (status.eventType == FTPManagerMessageArgs.EventType.FTPManagerEvent_UserBlocked
-                || status.eventType == FTPManagerMessageArgs.EventType.FTPManagerEvent_UserCancelledUpload)
+                || status.eventType == FTPManagerMessageArgs.EventType.FTPManagerEvent_UserCancelledUpload
+                || status.eventType == FTPManagerMessageArgs.EventType.UploadOrderFinished
+                || status.eventType == FTPManagerMessageArgs.EventType.UploadOrderPartialyFinished)
             {
                 Tracer.Trace("locking m_ListLock");
                 lock (m_ListLock)
@@ -852,18 +854,19 @@ namespace Album_FTP_Uploader
                     // throws.
                     var pos = _currentUploadIndex;
                     _currentUploadIndex = -1;
-                    if (status.eventType == FTPManagerMessageArgs.EventType.FTPManagerEvent_UserBlocked)
+                    if (status.eventType == FTPManagerMessageArgs.EventType.FTPManagerEvent_UserBlocked
+                        || status.eventType == FTPManagerMessageArgs.EventType.UploadOrderFinished)
                     {
-                        // A blocked user's order is marked Finished so it is not picked again, and
-                        // the worker moves on to the next one.
+                        // A whole uploaded order, or a blocked user's order, is marked Finished so
+                        // it is not picked again, and the worker moves on to the next one.
                         m_OrderStatusList[pos] = OrderStatus.Finished;
                         SaveOrderPool();
                         m_SetOrderManagerNotReady();
                     }
                     else
                     {
-                        // A canceled upload goes back to Not_Started but does not wake the worker,
-                        // so it waits for the next trigger.
+                        // A partly uploaded order or a canceled upload goes back to Not_Started
+                        // but does not wake the worker, so it waits for the next trigger.
                         m_OrderStatusList[pos] = OrderStatus.Not_Started;
                         SaveOrderPool();
                     }

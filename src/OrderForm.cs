@@ -275,9 +275,9 @@ namespace Album_FTP_Uploader
                     }
                     catch (Exception ex)
                     {
-                        errorMessage = LocalLanguage.EXPORT_ERROR +
+                        errorMessage = LocalLanguage.EXPORT_ERROR.ToLangString() +
                                              "\n" + ex.Message + "\n\n" +
-                                             LocalLanguage.EXPORT_RETRY_FULL;
+                                             LocalLanguage.EXPORT_RETRY_FULL.ToLangString();
                         errorMessageArg2 = LocalLanguage.EXPORT_RETRY.ToLangString();
                         defButton = DialogResult.Yes; // default to 'retry select folder'
                     }
