@@ -1041,7 +1041,6 @@ namespace Album_FTP_Uploader
                         // if completed uploading file update file as completed and assign new file to upload
                         if (current.Completed )
                         {
-                            timeToNotify = DateTime.Now;
                             CrossPlatform.Tracer.Trace("locking m_ListLock");
                             lock (this.m_listLock)
                             {
@@ -1053,6 +1052,9 @@ namespace Album_FTP_Uploader
                                 // left over from an earlier selection from changing the counters.
                                 if (indxFound != -1)
                                 {
+                                    // Only a fresh completion shows the connection works; an idle
+                                    // agent keeps saying Completed for its last file.
+                                    timeToNotify = DateTime.Now;
                                     m_fileStatusList[current.ItemIndex] = FileStatus.Completed;
                                     m_fileCompletedList[current.ItemIndex] = true;
 

@@ -47,16 +47,18 @@ namespace TelbeLia.Files
                     string section = string.Empty;
                     foreach (string rawLine in File.ReadAllLines(path))
                     {
-                        string line = rawLine.Trim();
-                        if (line.StartsWith("[") && line.EndsWith("]"))
+                        // A value keeps its spaces; texts may end with one.
+                        string line = rawLine.TrimStart();
+                        string header = line.TrimEnd();
+                        if (header.StartsWith("[") && header.EndsWith("]"))
                         {
-                            section = line.Substring(1, line.Length - 2);
+                            section = header.Substring(1, header.Length - 2);
                             GetSection(section, true);
                             continue;
                         }
                         int separator = line.IndexOf('=');
                         if (separator > 0)
-                            SetData(section, line.Substring(0, separator).Trim(), line.Substring(separator + 1).Trim());
+                            SetData(section, line.Substring(0, separator), line.Substring(separator + 1));
                     }
                 }
                 catch (Exception)
