@@ -24,20 +24,25 @@ namespace TelbeLia.Utilities
         {
             try
             {
-                uint crc = 0;
-                byte[] buffer = new byte[65536];
-                using (FileStream file = File.OpenRead(path))
-                {
-                    int read;
-                    while ((read = file.Read(buffer, 0, buffer.Length)) > 0)
-                        crc = Update(crc, buffer, read);
-                }
-                return crc.ToString("X8");
+                return FileChecksum(path).ToString("X8");
             }
             catch (Exception e)
             {
                 return Album_FTP_Uploader.LocalLanguage.ERROR.ToLangString() + ": " + e.Message;
             }
+        }
+
+        public static uint FileChecksum(string path)
+        {
+            uint crc = 0;
+            byte[] buffer = new byte[65536];
+            using (FileStream file = File.OpenRead(path))
+            {
+                int read;
+                while ((read = file.Read(buffer, 0, buffer.Length)) > 0)
+                    crc = Update(crc, buffer, read);
+            }
+            return crc;
         }
 
         private static uint[] MakeTable()

@@ -88,18 +88,7 @@ namespace TelbeLia.Utilities
             Status = LocalLanguage.CALCULATING_CRC.ToLangString();
             Run(job, delegate
             {
-                uint crc = 0;
-                byte[] buffer = new byte[65536];
-                using (FileStream file = File.OpenRead(localPath))
-                {
-                    int read;
-                    while ((read = file.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        if (job.Cancelled)
-                            return;
-                        crc = CRCTool.Update(crc, buffer, read);
-                    }
-                }
+                uint crc = CRCTool.FileChecksum(localPath);
                 Publish(job, delegate { CRCCheckSum = crc; IsCRCReady = true; });
             });
         }
