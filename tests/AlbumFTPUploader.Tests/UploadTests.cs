@@ -33,6 +33,9 @@ namespace AlbumFTPUploader.Tests
                     if (status.eventType == EventType.UploadOrderFinished)
                         finished.Set();
                 };
+                // A checksum list left by an earlier upload is removed from the server.
+                Directory.CreateDirectory(ftp.Remote("T1"));
+                File.WriteAllText(ftp.Remote("T1/CRC_0.txt"), string.Empty);
                 Assert.True(manager.SetLocalConfig(config));
                 Assert.True(manager.SetOrder(order));
                 manager.StartUploading(false);
