@@ -104,7 +104,7 @@ namespace TelbeLia.Utilities
             Status = LocalLanguage.CONNECTING.ToLangString();
             Run(job, delegate
             {
-                string folder = (m_settings.FTPWorkDir + remoteDir.Replace('\\', '/')).TrimEnd('/');
+                string folder = RemoteFolder(remoteDir);
                 MakeFolders(job, folder);
                 FtpWebRequest request = CreateRequest(job, folder + "/" + FileName, WebRequestMethods.Ftp.UploadFile, TimeoutSeconds);
                 ulong total = (ulong)new FileInfo(localPath).Length;
@@ -178,7 +178,7 @@ namespace TelbeLia.Utilities
         // The entries of FTPWorkDir + remoteDir as full remote paths, or null when the listing fails.
         public string[] Dir(string remoteDir, int timeoutSeconds)
         {
-            string folder = (m_settings.FTPWorkDir + remoteDir.Replace('\\', '/')).TrimEnd('/');
+            string folder = RemoteFolder(remoteDir);
             try
             {
                 List<string> entries = new List<string>();
@@ -243,6 +243,12 @@ namespace TelbeLia.Utilities
             if (!float.TryParse(text.Replace("%", string.Empty).Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out percentage))
                 return 0;
             return percentage;
+        }
+
+        // FTPWorkDir + remoteDir with '/' separators and no trailing one.
+        private string RemoteFolder(string remoteDir)
+        {
+            return (m_settings.FTPWorkDir + remoteDir.Replace('\\', '/')).TrimEnd('/');
         }
 
         private int TimeoutSeconds
