@@ -28,7 +28,9 @@ namespace TelbeLia.Utilities
 
         public void CleanProgressDisplay()
         {
-            Close();
+            // Hide and free rather than Close: Mono ignores Close on a form shown while another is modal.
+            Hide();
+            Dispose();
         }
     }
 }
