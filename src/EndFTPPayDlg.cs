@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Windows.Forms;
+using CrossPlatform;
 using TelbeLia.Utilities;
 
 namespace Album_FTP_Uploader
@@ -36,7 +37,10 @@ namespace Album_FTP_Uploader
             LogWriter.WriteLog("Debug", "User Pressed 'Pay Now' for " + m_payAddress);
             try
             {
-                Process.Start(m_payAddress);
+                if (OsUtils.IsWin)
+                    Process.Start(m_payAddress);
+                else
+                    Process.Start(OsUtils.IsMac ? "open" : "xdg-open", "\"" + m_payAddress + "\"");
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -98,6 +99,12 @@ namespace AlbumFTPUploader.Tests
                 string dir = TestEnv.TempDir();
                 FTPUploaderLocalConfig config = TestEnv.Config(dir, ftp.Port);
                 File.WriteAllText(Path.Combine(dir, "AlbumMaker.ini"), "FTP_PAY=1\nPAY_AFTER_UPLOAD=1\nFTP_PAY_URL=http://lab.test/pay?order=\n");
+                // "Pay Now" hands the page to the desktop's opener: a stand-in that notes its arguments.
+                string opened = Path.Combine(dir, "opened.txt");
+                File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nprintf '%s\\n' $# \"$@\" >> " + opened + "\n");
+                Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
+                string oldPath = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", dir + ":" + oldPath);
                 Directory.SetCurrentDirectory(dir);
                 FTPOrderManager manager = new FTPOrderManager();
                 List<string> events = new List<string>();
@@ -124,10 +131,12 @@ namespace AlbumFTPUploader.Tests
                         Assert.Contains(id, ids);
                         paid.Add(pay.Controls["PayUrlLabel"].Text);
                         Assert.Equal(Assembly.GetAssembly(typeof(FTPOrderManager)).Location, StartupEntry());
-                        pay.Invoke(new MethodInvoker(pay.Close));
+                        pay.Invoke(new MethodInvoker(((Button)pay.Controls["PayButton"]).PerformClick));
                         TestEnv.WaitFor(() => events.Contains("UploadOrderFinished " + id), 30, id + " to finish");
                     }
                     string[] order = paid.Select(url => url.Replace("http://lab.test/pay?order=", string.Empty)).ToArray();
+                    TestEnv.WaitFor(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 4, 10, "the opener");
+                    Assert.Equal(new[] { "1", paid[0], "1", paid[1] }, File.ReadAllLines(opened));
                     lock (events)
                         Assert.Equal(new[] { "StartUpload " + order[0], "UploadOrderFinished " + order[0], "StartUpload " + order[1], "UploadOrderFinished " + order[1] }, events);
                     TestEnv.WaitFor(() => StartupEntry() == null, 10, "the start-at-login entry to go");
@@ -140,8 +149,12 @@ namespace AlbumFTPUploader.Tests
                 }
                 finally
                 {
+                    // A pay dialog left open would keep the upload thread, and StopWorking, waiting.
+                    foreach (EndFTPPayDlg pay in Application.OpenForms.OfType<EndFTPPayDlg>().ToArray())
+                        pay.Invoke(new MethodInvoker(pay.Close));
                     manager.StopWorking();
                     Directory.SetCurrentDirectory(oldDirectory);
+                    Environment.SetEnvironmentVariable("PATH", oldPath);
                 }
             }
         }
