@@ -491,8 +491,8 @@ namespace Album_FTP_Uploader {
 
         /// <summary>
         /// On Windows the first close only minimizes; OnAlbumFTPUploaderResize then hides the form
-        /// to the tray. Only a close while already minimized asks to exit. On Mac, m_forceQuit
-        /// skips the question, so a fatal error closes without asking.
+        /// to the tray. Only a close while already minimized asks to exit. m_forceQuit skips the
+        /// minimizing and the question, so a fatal error closes without asking.
         /// </summary>
         private void OnAlbumFTPUploader_Closing(object sender, System.Windows.Forms.FormClosingEventArgs e) {
             if ( OsUtils.IsMac ) {
@@ -505,11 +505,11 @@ namespace Album_FTP_Uploader {
 			}
 
 			else {
-				if (WindowState != FormWindowState.Minimized) {
+				if (!m_forceQuit && WindowState != FormWindowState.Minimized) {
 					WindowState = FormWindowState.Minimized;
 					e.Cancel = true;
 				} else {
-					if (CultureSupport.ShowMessageBox(LocalLanguage.EXIT_QUESTION.ToLangString(), 
+					if (!m_forceQuit && CultureSupport.ShowMessageBox(LocalLanguage.EXIT_QUESTION.ToLangString(), 
 						LocalLanguage.EXIT.ToLangString(), MessageBoxButtons.YesNo) == DialogResult.No) {
 						e.Cancel = true;
 					} else {
@@ -624,7 +624,7 @@ namespace Album_FTP_Uploader {
             if (AlbumFTPUploaderNotifyIcon.Visible == true) {
                 lastMessageSendTime = DateTime.Now;
                 messageBoxWaitHandle.Reset();
-                AlbumFTPUploaderNotifyIcon.ShowBalloonTip(50, Message, Caption, MessageType);
+                AlbumFTPUploaderNotifyIcon.ShowBalloonTip(50, Caption, Message, MessageType);
             }
             else if(AllwaysShow == true) {
                 lastMessageSendTime = DateTime.Now;
@@ -841,7 +841,7 @@ namespace Album_FTP_Uploader {
 
         private void GUIUpdateError(FTPManagerMessageArgs status) {
             LogWriter.WriteLog("Debug", "Updating GUI : " + status.messageType + " - " + status.Message + " , Recommend : " + status.recomendation, 5);
-            // With DIE, m_forceQuit is set before Close so that the Mac exit question is skipped.
+            // With DIE, m_forceQuit is set before Close so that the exit question is skipped.
             // An empty message skips the box but still closes.
             if (status.recomendation == FTPManagerMessageArgs.Recomendation.DIE) {
                 if (status.Message != string.Empty)
