@@ -333,15 +333,18 @@ namespace Album_FTP_Uploader
         }
         public string[] GetOrderIdList()
         {
-            return m_OrderIDList.ToArray();
+            lock (m_ListLock)
+                return m_OrderIDList.ToArray();
         }
         public string[] GetOrderPathList()
         {
-            return m_OrderPathList.ToArray();
+            lock (m_ListLock)
+                return m_OrderPathList.ToArray();
         }
         public OrderStatus[] GetOrderStatusList()
         {
-            return m_OrderStatusList.ToArray();
+            lock (m_ListLock)
+                return m_OrderStatusList.ToArray();
         }
         // returns the indexes of the orders in the queue, sorted by submission date (earliest first);
         // if GetFinished = true, finished and canceled orders are included as well.
@@ -427,10 +430,11 @@ namespace Album_FTP_Uploader
                 return false;
             for (var i = 0; i < inputs.Length; i++)
             {
-                // The order ID is the file name without its last extension. A file name with no
-                // dot makes LastIndexOf return -1, and Substring then throws.
+                // The order ID is the file name without its last extension, or the whole name
+                // when it has no dot.
                 var orderId = inputs[i].Substring(inputs[i].LastIndexOf(OsUtils.DirSepChr) + 1);
-                orderId = orderId.Substring(0, orderId.LastIndexOf('.'));
+                if (orderId.LastIndexOf('.') != -1)
+                    orderId = orderId.Substring(0, orderId.LastIndexOf('.'));
                 var fileDate = File.GetLastWriteTime(inputs[i]);
                 // The file's last write time is used as the submit time, so queue order follows
                 // when each drop file was written.
@@ -594,11 +598,10 @@ namespace Album_FTP_Uploader
                 _currentUploadIndex = OrderIndex;
                 m_OrderStatusList[OrderIndex] = OrderStatus.In_Progress;
                 var success = true;
-                // This path ignores the result of SetOrder, so an order without an ID always goes
-                // on to uploading.
+                // An order without an ID takes the one SetOrder works out from the path.
                 if (m_OrderIDList[OrderIndex] == string.Empty)
                 {
-                    m_uploadManager.SetOrder(m_OrderPathList[OrderIndex]);
+                    success = m_uploadManager.SetOrder(m_OrderPathList[OrderIndex]);
                     m_OrderIDList[OrderIndex] = m_uploadManager.OrderId;
                 }
                 else
@@ -661,6 +664,7 @@ namespace Album_FTP_Uploader
                     var registryKey = Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
                     registryKey.SetValue("Album FTP Uploader", location);
                     Registry.LocalMachine.Flush();
+                    registryKey.Close();
                 }
                 catch (Exception e)
                 {
@@ -696,6 +700,7 @@ namespace Album_FTP_Uploader
                     // value is missing.
                     if (name != null) registryKey.DeleteValue("Album FTP Uploader");
                     Registry.LocalMachine.Flush();
+                    registryKey.Close();
                 }
                 catch (Exception e)
                 {
@@ -783,6 +788,9 @@ namespace Album_FTP_Uploader
             Tracer.Trace("locking m_ListLock");
             lock (m_ListLock)
             {
+                // The file is started anew, so no entry stays under a key the order has left
+                // (SetOrderPriority moves an order to a new key).
+                m_orderQueParser.OpenFile(Path.Combine(m_orderQuePath, "OrderQue.ini"), FileMode.Create);
                 for (var i = 0; i < m_OrderPathList.Count; i++)
                 {
                     // Every entry is keyed by its submit time as a decimal string. Two orders with
@@ -906,11 +914,12 @@ namespace Album_FTP_Uploader
                     try
                     {
                         var finishedFile = Path.Combine(destinationPath, "Finished.txt");
-                        // The Finished.txt marker is created even when the copy was skipped or
-                        // failed. An error here is ignored.
-                        using (File.Create(finishedFile))
-                        {
-                        }
+                        // The Finished.txt marker is created only in a folder that was copied
+                        // whole. An error here is ignored.
+                        if (copiedFolders.IndexOf(destinationPath) != -1)
+                            using (File.Create(finishedFile))
+                            {
+                            }
                     }
                     catch (Exception e)
                     {

@@ -1357,8 +1357,8 @@ namespace Album_FTP_Uploader
 
             string[] CRCFileList = null;
 
-            // DirEx and DeleteFileEx block until a call returns within the timeout, so this method
-            // can wait indefinitely while the connection is down.
+            // DirEx and DeleteFileEx block until a call returns within the timeout or a stop is
+            // requested, so this method can wait indefinitely while the connection is down.
             CRCFileList = DirEx(checkCRC, OrderId, m_FTPSettings.TransferTimeout, m_FTPSettings.NotifyInterval);
 
             if (CRCFileList != null)
@@ -1522,7 +1522,7 @@ namespace Album_FTP_Uploader
             bool work = false;
             bool stillLost = false;
 
-            while (!work)
+            while (!work && !m_CRCEngineThreadRequestToStop)
             {
                 DateTime tryingToDeleteTime = DateTime.Now;
                 response = agent.DeleteFile(FilePath,
@@ -1567,7 +1567,7 @@ namespace Album_FTP_Uploader
             bool work = false;
             bool stillLost = false;
 
-            while (!work)
+            while (!work && !m_CRCEngineThreadRequestToStop)
             {
                 DateTime tryingToDirTimeCompleted = DateTime.Now;
                 // The agent gets one extra second over the timeout used below, so a listing that
@@ -1680,9 +1680,9 @@ namespace Album_FTP_Uploader
             // this is the main loop that will keep us here until the upload is complete
             while (!done)
             {
-                // This blocks until the file completes. A stop request also returns true, so
-                // callers cannot tell that case from success.
-                if (m_uploadEngineThreadRequestToStop)
+                // This blocks until the file completes. A stop request to either engine thread
+                // also returns true, so callers cannot tell that case from success.
+                if (m_uploadEngineThreadRequestToStop || m_CRCEngineThreadRequestToStop)
                     return true;
 
                 if (!m_specialFileUploader.IsRunning)

@@ -36,10 +36,11 @@ namespace AlbumFTPUploader.Tests
         }
 
         // The shipped FTPConfig.ini, pointed at the test's server and folders.
-        public static FTPUploaderLocalConfig Config(string dir, int port)
+        public static FTPUploaderLocalConfig Config(string dir, int port, int transferTimeout = 30)
         {
             string ini = Path.Combine(dir, "FTPConfig.ini");
-            File.WriteAllText(ini, File.ReadAllText(Path.Combine(BinDir, "FTPConfig.ini")).Replace("Port=2121", "Port=" + port));
+            File.WriteAllText(ini, File.ReadAllText(Path.Combine(BinDir, "FTPConfig.ini")).Replace("Port=2121", "Port=" + port)
+                .Replace("TransferTimeout=30", "TransferTimeout=" + transferTimeout));
             FTPUploaderLocalConfig config = new FTPUploaderLocalConfig(ini);
             Assert.True(config.ReadLocalConfig());
             Assert.True(config.ValidateConfig(), config.GetLastError());

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -119,8 +121,9 @@ namespace AlbumFTPUploader.Tests
                     manager.StartWorking();
                     Directory.CreateDirectory(config.InputQuePath);
                     string[] ids = { "T2", "T3" };
+                    // A drop file's name without its extension is the order id; T3's has none.
                     foreach (string id in ids)
-                        File.WriteAllText(Path.Combine(config.InputQuePath, id + ".txt"), TestEnv.MakeOrder(dir, id));
+                        File.WriteAllText(Path.Combine(config.InputQuePath, id == "T3" ? id : id + ".txt"), TestEnv.MakeOrder(dir, id));
                     // The input thread may queue either drop first; each order is sent whole before the next.
                     List<string> paid = new List<string>();
                     for (int n = 0; n < ids.Length; n++)
@@ -157,6 +160,85 @@ namespace AlbumFTPUploader.Tests
                     Environment.SetEnvironmentVariable("PATH", oldPath);
                 }
             }
+        }
+
+        // Job 3 with the server out of reach, refusing or silent: a stop while the checksum list is sent returns.
+        [Fact]
+        public void StopDuringTheChecksumListReturnsWhileTheServerIsOutOfReach()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                foreach (int port in new[] { ClosedPort(), ((IPEndPoint)silent.LocalEndpoint).Port })
+                {
+                    string dir = TestEnv.TempDir();
+                    FTPUploadManager manager = new FTPUploadManager();
+                    ManualResetEvent sending = new ManualResetEvent(false);
+                    manager.NewMessage += delegate (FTPManagerMessageArgs status)
+                    {
+                        if (status.Message == FTPAgent.LocalLanguage.CRC_SENDING_LIST.ToLangString())
+                            sending.Set();
+                    };
+                    Assert.True(manager.SetLocalConfig(TestEnv.Config(dir, port, 1)));
+                    Assert.True(manager.SetOrder(TestEnv.MakeOrder(dir, "T12")));
+                    manager.StartUploading(false);
+                    Assert.True(sending.WaitOne(30000), "the checksum list was not begun");
+                    Thread.Sleep(500);
+                    Thread stop = new Thread(manager.StopUploading);
+                    stop.IsBackground = true;
+                    stop.Start();
+                    Assert.True(stop.Join(15000), "the stop did not return, port " + port);
+                }
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        // Job 4: an order moved ahead ("Select Order", Yes) is in the saved queue once after a restart;
+        // job 2: a drop whose order has no id and cannot be loaded is canceled.
+        [Fact]
+        public void SavedQueueHoldsAMovedOrderOnceAndAnOrderThatCannotLoadIsCanceled()
+        {
+            string dir = TestEnv.TempDir();
+            FTPUploaderLocalConfig config = TestEnv.Config(dir, ClosedPort(), 1);
+            FTPOrderManager manager = new FTPOrderManager();
+            manager.NewMessage += delegate { };
+            Assert.True(manager.SetConfig(config));
+            manager.AddOrderToQueue("T13", TestEnv.MakeOrder(dir, "T13"), 1000);
+            manager.AddOrderToQueue("T14", TestEnv.MakeOrder(dir, "T14"), 2000);
+            manager.SwitchSystem(1, true);
+            manager.StopWorking();
+            FTPOrderManager restarted = new FTPOrderManager();
+            Assert.True(restarted.SetConfig(config));
+            Assert.Equal(new[] { "T13", "T14" }, restarted.GetOrderIdList());
+            Assert.Equal(new[] { "T14", "T13" }, restarted.GetQueueOrderList(true).Select(i => restarted.GetOrderIdList()[i]));
+
+            FTPOrderManager dropped = new FTPOrderManager();
+            dropped.NewMessage += delegate { };
+            Assert.True(dropped.SetConfig(TestEnv.Config(TestEnv.TempDir(), ClosedPort(), 1)));
+            dropped.AddOrderToQueue(string.Empty, Path.Combine(dir, "Missing"));
+            dropped.StartWorking();
+            try
+            {
+                TestEnv.WaitFor(() => dropped.GetOrderStatusList()[0] == FTPOrderManager.OrderStatus.Canceled, 10, "the order to be canceled");
+                Assert.False(dropped.IsCurrentlyUploading);
+            }
+            finally
+            {
+                dropped.StopWorking();
+            }
+        }
+
+        private static int ClosedPort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private static string StartupEntry()
