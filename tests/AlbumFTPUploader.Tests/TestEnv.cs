@@ -61,6 +61,16 @@ namespace AlbumFTPUploader.Tests
             return order;
         }
 
+        // A loopback port that nothing listens on now.
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         public static void WaitFor(Func<bool> condition, int seconds, string what)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
@@ -88,10 +98,7 @@ namespace AlbumFTPUploader.Tests
 
         public FtpServer()
         {
-            TcpListener probe = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = TestEnv.FreePort();
             ProcessStartInfo start = new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + Port + " -u lab -P lab -w -d " + Root);
             start.UseShellExecute = false;
             start.RedirectStandardError = true;

@@ -170,7 +170,7 @@ namespace AlbumFTPUploader.Tests
             silent.Start();
             try
             {
-                foreach (int port in new[] { ClosedPort(), ((IPEndPoint)silent.LocalEndpoint).Port })
+                foreach (int port in new[] { TestEnv.FreePort(), ((IPEndPoint)silent.LocalEndpoint).Port })
                 {
                     string dir = TestEnv.TempDir();
                     FTPUploadManager manager = new FTPUploadManager();
@@ -203,7 +203,7 @@ namespace AlbumFTPUploader.Tests
         public void SavedQueueHoldsAMovedOrderOnceAndAnOrderThatCannotLoadIsCanceled()
         {
             string dir = TestEnv.TempDir();
-            FTPUploaderLocalConfig config = TestEnv.Config(dir, ClosedPort(), 1);
+            FTPUploaderLocalConfig config = TestEnv.Config(dir, TestEnv.FreePort(), 1);
             FTPOrderManager manager = new FTPOrderManager();
             manager.NewMessage += delegate { };
             Assert.True(manager.SetConfig(config));
@@ -218,7 +218,7 @@ namespace AlbumFTPUploader.Tests
 
             FTPOrderManager dropped = new FTPOrderManager();
             dropped.NewMessage += delegate { };
-            Assert.True(dropped.SetConfig(TestEnv.Config(TestEnv.TempDir(), ClosedPort(), 1)));
+            Assert.True(dropped.SetConfig(TestEnv.Config(TestEnv.TempDir(), TestEnv.FreePort(), 1)));
             dropped.AddOrderToQueue(string.Empty, Path.Combine(dir, "Missing"));
             dropped.StartWorking();
             try
@@ -230,15 +230,6 @@ namespace AlbumFTPUploader.Tests
             {
                 dropped.StopWorking();
             }
-        }
-
-        private static int ClosedPort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private static string StartupEntry()
